@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Management;
+using Torritix.TechHub.Datatypes;
 using Torritix.TechHub.Plugins.CommonPlatformServices.Interfaces;
 using Torritix.TechHub.Sdk.Common;
 using Torritix.TechHub.Sdk.Common.Identifiers;

@@ -13,6 +13,7 @@ using Microsoft.Win32;
 using PInvoke;
 using System.Management;
 using DateTime = System.DateTime;
+using Type = System.Type;
 using System.Runtime.InteropServices;
 using NetFwTypeLib;
 using TaskScheduler;

@@ -41,6 +41,29 @@ public class SystemInformationBiosDataRetriever : ISystemInformationBiosDataRetr
     private readonly DateTime? _manufactureDate;
     private readonly DateTime? _firstPowerOnDate;
 
+    /// <summary>
+    ///     Reads the BIOS and base board data once, from the SMBIOS instance of the platform services and from WMI.
+    /// </summary>
+    /// <param name="cps">Common platform services.</param>
+    public SystemInformationBiosDataRetriever(ICommonPlatformServices cps)
+    {
+        var smBios = cps.SmBiosInstance;
+        _biosVersion = smBios?.GetBiosVersion();
+        _chassisType = smBios?.GetChassisType();
+        _systemProductName = smBios?.GetSystemProductName();
+        _baseboardProductName = smBios?.GetBaseboardProductName();
+        _baseboardSerialNumber = smBios?.GetBaseboardSerialNumber();
+        _baseboardVersion = smBios?.GetBaseboardVersion();
+        _baseboardPpid = smBios?.GetBaseboardPpid();
+        _manufactureDate = smBios?.GetManufactureDate();
+        _firstPowerOnDate = smBios?.GetFirstPowerOnDate();
+        _assetTag = ValidateAssetTag(smBios?.GetAssetTag());
+        _manufacturer = GetManufacturer();
+        // A Torritix machine has no custom service tag: its BIOS serial number is the service tag.
+        var customServiceTag = GetCustomServiceTagIfNonTorritix();
+        _systemServiceTag = string.IsNullOrEmpty(customServiceTag) ? GetSerialNumber() : customServiceTag;
+    }
+
     public string GetBiosVersion() => _biosVersion;
 
     public sbyte? GetChassisType() => _chassisType;
