@@ -3,24 +3,15 @@
 using System;
 using System.Management;
 using StandIns;
+using Torritix.TechHub.Sdk.Common.Utilities.Helpers;
 
 namespace Torritix.Client.Framework.Common
 {
     /// <summary>Queries every instance of one class in a scope of a machine ("." is the local one).</summary>
     public sealed class WmiHelper : IDisposable
     {
-        public WmiHelper(string scope, string className, string machine = ".")
-        {
-            try
-            {
-                using var searcher = new ManagementObjectSearcher($@"\\{machine}\{scope}", $"SELECT * FROM {className}");
-                Collection = searcher.Get();
-            }
-            catch (ManagementException)
-            {
-                Collection = null;
-            }
-        }
+        public WmiHelper(string scope, string className, string machine = ".") =>
+            Collection = WmiQueryHelper.GetWmiData($@"\\{machine}\{scope}", className);
 
         /// <summary>The instances, or null when the query failed.</summary>
         public ManagementObjectCollection Collection { get; }

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Management;
+using Torritix.TechHub.Sdk.Common.Utilities.Helpers;
 
 namespace Torritix.TechHub.Sdk.Common
 {
@@ -13,15 +14,8 @@ namespace Torritix.TechHub.Sdk.Common
         /// <summary>The instances, or null when the query fails.</summary>
         public WmiInstances Get()
         {
-            try
-            {
-                using var searcher = new ManagementObjectSearcher(@"root\cimv2", $"SELECT * FROM {className}");
-                return new WmiInstances(searcher.Get().Cast<ManagementObject>());
-            }
-            catch (ManagementException)
-            {
-                return null;
-            }
+            using var collection = WmiQueryHelper.GetWmiData(@"root\cimv2", className);
+            return collection is null ? null : new WmiInstances(collection.Cast<ManagementObject>());
         }
     }
 

@@ -82,6 +82,7 @@ static int has_capabilities, has_policy[2];
 static system_power_capabilities capabilities;
 static uint32_t video_timeout[2], idle_timeout[2];
 static wchar16 *scheme_name;
+static uint32_t scheme_bytes; /* the name's size in bytes, with the terminating zero */
 /* The GUID that PowerGetActiveScheme hands out for the one scheme the machine has. */
 static guid active_scheme = {0x381b4222, 0xf694, 0x41f0, {0x96, 0x85, 0xff, 0x5b, 0xb2, 0x60, 0xdf, 0x2e}};
 
@@ -107,9 +108,8 @@ void StandInSetPower(const char *capability_names, int32_t has_ac, uint32_t ac_v
     free(scheme_name);
     scheme_name = NULL;
     if (scheme) {
-        size_t bytes = 2;
-        while (scheme[bytes / 2 - 1]) bytes += 2;
-        scheme_name = memcpy(malloc(bytes), scheme, bytes);
+        for (scheme_bytes = 2; scheme[scheme_bytes / 2 - 1]; scheme_bytes += 2) {}
+        scheme_name = memcpy(malloc(scheme_bytes), scheme, scheme_bytes);
     }
 }
 
@@ -149,8 +149,7 @@ uint32_t PowerReadFriendlyName(void *root_power_key, const guid *scheme_guid, co
     if (!buffer_size || sub_group || power_setting || !scheme_guid || !scheme_name ||
         memcmp(scheme_guid, &active_scheme, sizeof(guid)) != 0)
         return ERROR_INVALID_PARAMETER;
-    uint32_t needed = 2;
-    while (scheme_name[needed / 2 - 1]) needed += 2;
+    uint32_t needed = scheme_bytes;
     if (!buffer) {
         *buffer_size = needed;
         return ERROR_SUCCESS;
