@@ -304,7 +304,7 @@ namespace Torritix.TechHub.Plugins
                     IsSystemRestorePointEnabled = systemRestorePointInterval == 1 ? true : false,
                     UserLocale = (uint?)CultureInfo.CurrentCulture?.LCID,
                     UserLocaleName = CultureInfo.CurrentCulture.EnglishName,
-                    KernelVersion = $"{System.Environment.OSVersion.Version.Major}.{ System.Environment.OSVersion.Version.MajorRevision}",
+                    KernelVersion = $"{System.Environment.OSVersion.Version.Major}.{ System.Environment.OSVersion.Version.Minor}",
                     KernelArchitecture = System.Runtime.InteropServices.RuntimeInformation.OSArchitecture.ToString(),
 
                     OSDistribution = GetValue(() => GetOperatingSystemEdition(), nameof(OperatingSystemInfo.OSDistribution)),
@@ -430,7 +430,8 @@ namespace Torritix.TechHub.Plugins
         private static string GetOperatingSystemEdition()
         {
             using var searcher = new ManagementObjectSearcher(@"ROOT\CIMV2", "SELECT OperatingSystemSKU FROM Win32_OperatingSystem");
-            var collection = searcher.Get()?.Cast<ManagementObject>();
+            using var results = searcher.Get();
+            var collection = results?.Cast<ManagementObject>().ToList();
             try
             {
                 // https://docs.microsoft.com/en-us/windows/win32/cimwin32prov/win32-operatingsystem

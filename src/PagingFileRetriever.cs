@@ -73,7 +73,7 @@ namespace Torritix.TechHub.Plugins
                     CollectionTime = DateTimeOffset.UtcNow,
                     Data = new()
                     {
-                        UsagePercentage = 100f * currentSizeInMegabytes / allocatedSizeInMegabytes,
+                        UsagePercentage = allocatedSizeInMegabytes == 0 ? 0f : 100f * currentSizeInMegabytes / allocatedSizeInMegabytes,
                         AllocatedBaseSizeInMegabytes = allocatedSizeInMegabytes,
                         Description = "PageFile_Total",
                         Capability = { "Software" }

@@ -124,6 +124,10 @@ public class StandbyHibernateInfoRetriever(IDtpLog log) : DebugExProperty(log), 
                 .Debug(ex, "GetStandbyHibernateInfo: Failed to get the Power Scheme and Friendly Name");
         }
 
+        // PowerGetActiveScheme allocates the GUID, which is released with LocalFree (what FreeHGlobal calls on
+        // Windows); a zero pointer is ignored.
+        Marshal.FreeHGlobal(schemeGuidPtr);
+
         ret.Info = standbyHibernateInfoData;
         return ret;
     }
