@@ -77,11 +77,11 @@ public class SystemboardRetriever(IDtpLog log, ICommonPlatformServices cps) : De
         return $"{ppid[0..2]}{productName}{ppid[2..7]}{ppid[7..10]}{ppid[10..14]}{baseboardRev}";
     }
 
-    // Retrieves the system boot mode from the UEFISecureBootEnabled Registry (Exsit=UEFI, Non-Exist=Legacy)
-    private void PopulateSystembordInfo(Datatypes.SystemboardInfo info)
+    // Retrieves the system boot mode from the UEFISecureBootEnabled Registry (Exist=UEFI, Non-Exist=Legacy)
+    private void PopulateSystemboardInfo(Datatypes.SystemboardInfo info)
     {
         bool isUEFISecureBootEnabled = false;
-        string isLegacy = "Legacy";
+        string bootMode = "Legacy";
 
         try
         {
@@ -89,19 +89,19 @@ public class SystemboardRetriever(IDtpLog log, ICommonPlatformServices cps) : De
             // boot mode stays "Legacy" and Secure Boot is false.
             using var regKey = RegistryHelper.OpenRegistryKeyFromFullName("HKEY_LOCAL_MACHINE\\SYSTEM\\CurrentControlSet\\Control\\SecureBoot\\State");
             // A missing or non-integer value counts as 0, meaning Secure Boot is off.
-            var UEFISecureBootEnabled = regKey?.GetValue("UEFISecureBootEnabled", 0) as int? ?? 0;
+            var uefiSecureBootEnabled = regKey?.GetValue("UEFISecureBootEnabled", 0) as int? ?? 0;
             if (regKey is not null)
             {
-                isLegacy = "UEFI";
-                if (UEFISecureBootEnabled == 1)
+                bootMode = "UEFI";
+                if (uefiSecureBootEnabled == 1)
                 {
                     isUEFISecureBootEnabled = true;
                 }
             }
 
-            using var helper  = new WmiHelper("ROOT\\CIMV2", "win32_baseboard", ".");
-            var       fists = helper.Collection?.OfType<System.Management.ManagementObject>().ToList().FirstOrDefault();
-            if (fists is null)
+            using var helper = new WmiHelper("ROOT\\CIMV2", "win32_baseboard", ".");
+            var baseboard = helper.Collection?.OfType<System.Management.ManagementObject>().ToList().FirstOrDefault();
+            if (baseboard is null)
             {
                 _log.Error("Failure during the collection of Operating System information.")
                     .Debug("Unknown error during WMI query");
@@ -110,18 +110,18 @@ public class SystemboardRetriever(IDtpLog log, ICommonPlatformServices cps) : De
                 throw new NotSupportedException("Unknown error during WMI query");
             }
 
-            info.BootMode = isLegacy;
-            info.IsUEFISecureBoot = (bool?)isUEFISecureBootEnabled;
-            info.Manufacturer = fists.GetValueOrDefault<string>("Manufacturer");
-            info.Name = fists.GetValueOrDefault<string>("Product");
-            info.Version = fists.GetValueOrDefault<string>("Version");
-            info.SerialNumber = fists.GetValueOrDefault<string>("SerialNumber");
-            info.IsHostingBoard = fists.GetValueOrDefault<bool>("HostingBoard");
-            info.IsHotSwappable = fists.GetValueOrDefault<bool>("HotSwappable");
-            info.IsPoweredOn = fists.GetValueOrDefault<bool>("PoweredOn");
-            info.IsRemovable = fists.GetValueOrDefault<bool>("Removable");
-            info.IsReplaceable = fists.GetValueOrDefault<bool>("Replaceable");
-            info.IsRequiresDaughterBoard = fists.GetValueOrDefault<bool>("RequiresDaughterBoard");
+            info.BootMode = bootMode;
+            info.IsUEFISecureBoot = isUEFISecureBootEnabled;
+            info.Manufacturer = baseboard.GetValueOrDefault<string>("Manufacturer");
+            info.Name = baseboard.GetValueOrDefault<string>("Product");
+            info.Version = baseboard.GetValueOrDefault<string>("Version");
+            info.SerialNumber = baseboard.GetValueOrDefault<string>("SerialNumber");
+            info.IsHostingBoard = baseboard.GetValueOrDefault<bool>("HostingBoard");
+            info.IsHotSwappable = baseboard.GetValueOrDefault<bool>("HotSwappable");
+            info.IsPoweredOn = baseboard.GetValueOrDefault<bool>("PoweredOn");
+            info.IsRemovable = baseboard.GetValueOrDefault<bool>("Removable");
+            info.IsReplaceable = baseboard.GetValueOrDefault<bool>("Replaceable");
+            info.IsRequiresDaughterBoard = baseboard.GetValueOrDefault<bool>("RequiresDaughterBoard");
             // The casts assume GetValueOrDefault<bool> filled these flags. Each true flag is also
             // added to FeatureFlags by name.
             if ((bool)info.IsHostingBoard)
@@ -164,7 +164,7 @@ public class SystemboardRetriever(IDtpLog log, ICommonPlatformServices cps) : De
         catch (Exception ex)
         {
             _log.Error("Failure during the collection of Operating System information.")
-                .Debug($"{nameof(PopulateSystembordInfo)}: An exception occurred : {ex}");
+                .Debug($"{nameof(PopulateSystemboardInfo)}: An exception occurred : {ex}");
         }
     }
 
@@ -184,7 +184,7 @@ public class SystemboardRetriever(IDtpLog log, ICommonPlatformServices cps) : De
         };
         // Fills Data in place. On failure the returned object carries a partly filled or empty
         // SystemboardInfo, never null.
-        PopulateSystembordInfo(systemboardData.Data);
+        PopulateSystemboardInfo(systemboardData.Data);
 
         return systemboardData;
     }
