@@ -27,7 +27,7 @@ namespace Torritix.TechHub.Plugins
     /// </summary>
     public class OperatingSystemInfoRetriever : DebugExProperty, IOperatingSystemInfoRetriever
     {
-        private const uint ScheduledTaskhasnotRun = 0x00041303;
+        private const uint ScheduledTaskHasNotRun = 0x00041303;
 
         private const String CurrentVersionKeyPath = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion";
         private const String UacRegistryPath = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\Policies\System";
@@ -212,14 +212,14 @@ namespace Torritix.TechHub.Plugins
                 info.OSArchitecture = m.GetValueOrDefault<string>("OSArchitecture");
                 info.Manufacturer = m.GetValueOrDefault<string>("Manufacturer");
                 info.Version = m.GetValueOrDefault<string>("Version");
-                info.MUILanguage.AddRange(m.GetValueOrDefault<string[]>("MUILanguages")); // ISO Culture sre
+                info.MUILanguage.AddRange(m.GetValueOrDefault<string[]>("MUILanguages")); // ISO culture names
                 info.OSLanguage = m.GetValueOrDefault<string>("OSLanguage");
-                var locateStr = m.GetValueOrDefault<string>("Locale");
+                var localeStr = m.GetValueOrDefault<string>("Locale");
                 // Locale is a hexadecimal LCID string. For example "0409" parses to 1033, whose
                 // English name is "English (United States)". If it does not parse, LocaleName
                 // stays null while Locale keeps the raw string.
-                var parseable = int.TryParse(locateStr, NumberStyles.HexNumber, CultureInfo.CurrentCulture, out var localeLcId);
-                info.Locale = locateStr;
+                var parseable = int.TryParse(localeStr, NumberStyles.HexNumber, CultureInfo.CurrentCulture, out var localeLcId);
+                info.Locale = localeStr;
                 info.LocaleName = parseable ? CultureInfo.GetCultureInfo(localeLcId).EnglishName : null;
                 info.ServicePackMajorVersion = m.GetValueOrDefault<string>("ServicePackMajorVersion");
                 info.ServicePackMinorVersion = m.GetValueOrDefault<string>("ServicePackMinorVersion");
@@ -262,15 +262,13 @@ namespace Torritix.TechHub.Plugins
             // value even when the key or value is missing.
             object productIdPhysicalValue = null;
             Kernel32.GetPhysicallyInstalledSystemMemory(out var systemMemoryAsKiloBytes);
-            var systemRestorePointInterval = ReadIntegerValueFromRegistry(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion\SystemRestore", "RPSessionInterval");
+            var systemRestorePointInterval = ReadIntegerValueFromRegistry(SystemRestoreRegistryPath, "RPSessionInterval");
 
             // The key can be null when it cannot be opened. ProductId then stays empty, while the
             // other fields use their own registry reads.
             using var currentVersionKey = RegistryHelper.OpenRegistryKeyFromFullName(CurrentVersionKeyPath);
             if (currentVersionKey is not null)
             {
-                // binary
-                var productIdEncryptedValue = currentVersionKey.GetValue("DigitalProductId");
                 productIdPhysicalValue = currentVersionKey.GetValue("ProductId");
             }
 
@@ -300,12 +298,12 @@ namespace Torritix.TechHub.Plugins
 
                     // Uses kilobytes, so must convert to gigabytes
                     MaximumOsMemoryInGigabytes = systemMemoryAsKiloBytes / 1024 / 1024,
-                    IsUserAccessControlDisabled = ReadIntegerValueFromRegistry(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\Policies\System", "enablelua") == 0 ? true : false,
-                    IsSystemRestorePointEnabled = systemRestorePointInterval == 1 ? true : false,
+                    IsUserAccessControlDisabled = ReadIntegerValueFromRegistry(UacRegistryPath, "enablelua") == 0,
+                    IsSystemRestorePointEnabled = systemRestorePointInterval == 1,
                     UserLocale = (uint?)CultureInfo.CurrentCulture?.LCID,
                     UserLocaleName = CultureInfo.CurrentCulture.EnglishName,
-                    KernelVersion = $"{System.Environment.OSVersion.Version.Major}.{ System.Environment.OSVersion.Version.Minor}",
-                    KernelArchitecture = System.Runtime.InteropServices.RuntimeInformation.OSArchitecture.ToString(),
+                    KernelVersion = $"{Environment.OSVersion.Version.Major}.{Environment.OSVersion.Version.Minor}",
+                    KernelArchitecture = RuntimeInformation.OSArchitecture.ToString(),
 
                     OSDistribution = GetValue(() => GetOperatingSystemEdition(), nameof(OperatingSystemInfo.OSDistribution)),
                     ScreenSaverEnabled = GetValue(() => IsScreensaverActive(), nameof(OperatingSystemInfo.ScreenSaverEnabled)),
@@ -367,10 +365,10 @@ namespace Torritix.TechHub.Plugins
                         {
                             // The task state alone can miss a run in progress, so a running
                             // process named "defrag" also counts as running.
-                            var isTaskRuning = schedulerDefragDefTask.State == _TASK_STATE.TASK_STATE_RUNNING;
-                            if (!isTaskRuning)
+                            var isTaskRunning = schedulerDefragDefTask.State == _TASK_STATE.TASK_STATE_RUNNING;
+                            if (!isTaskRunning)
                             {
-                                isTaskRuning = System.Diagnostics.Process.GetProcessesByName("defrag").Length > 0;
+                                isTaskRunning = System.Diagnostics.Process.GetProcessesByName("defrag").Length > 0;
                             }
                             
                             operatingSystemInfo.IsWindowsDefragmentEnabled = schedulerDefragDefTask.Enabled;
@@ -380,11 +378,11 @@ namespace Torritix.TechHub.Plugins
 
                             // While a run is in progress, the last and next times are left unset
                             // rather than reporting values from the run underway.
-                            if (!isTaskRuning)
+                            if (!isTaskRunning)
                             {
-                                // A LastTaskResult equal to ScheduledTaskhasnotRun gives a null
+                                // A LastTaskResult equal to ScheduledTaskHasNotRun gives a null
                                 // last time, instead of whatever LastRunTime holds.
-                                operatingSystemInfo.LastDefragmentTime = schedulerDefragDefTask.LastTaskResult == ScheduledTaskhasnotRun ? null : ConvertToTimestamp(schedulerDefragDefTask.LastRunTime);
+                                operatingSystemInfo.LastDefragmentTime = schedulerDefragDefTask.LastTaskResult == ScheduledTaskHasNotRun ? null : ConvertToTimestamp(schedulerDefragDefTask.LastRunTime);
                                 operatingSystemInfo.NextDefragmentTime = schedulerDefragDefTask.NextRunTime > DateTime.Now ? ConvertToTimestamp(schedulerDefragDefTask.NextRunTime) : null;
                             }
                         }
@@ -529,9 +527,9 @@ namespace Torritix.TechHub.Plugins
         private static string IsFileHistoryBackUpEnabled()
         {
             var instanceOfFileHistoryClass = Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("ED43BB3C-09E9-498a-9DF6-2177244C6DB4"))) as IFhConfigMgr;
-            instanceOfFileHistoryClass.GetBackupStatus(out var fH_BACKUP_STATUS);
+            instanceOfFileHistoryClass.GetBackupStatus(out var backupStatus);
             // Every status other than Enabled, whatever its value, is reported as "Disabled".
-            return fH_BACKUP_STATUS != FHBackupStatus.Enabled ? "Disabled" : "Enabled";
+            return backupStatus != FHBackupStatus.Enabled ? "Disabled" : "Enabled";
         }
 
         private class WindowsEdition
