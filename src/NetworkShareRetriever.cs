@@ -76,26 +76,26 @@ public class NetworkShareRetriever : DebugExProperty, INetworkShareRetriever
     {
         // Initializing the necessary required variables
         var retValue = new List<PInvoke.ShareInfo2>();
-        // NetShareEnum writes the number of entries read into this out parameter, despite its
-        // name. That count sets the loop bound below.
-        var readPreferredMaxLength = 0;
-        var totalEntriesRead = 0;
+        // NetShareEnum writes the number of entries read into this out parameter. That count sets
+        // the loop bound below.
+        var entriesRead = 0;
+        var totalEntries = 0;
         var resumeHandle = 0;
         var networkShareBuffer = nint.Zero;
 
         // Fetching the network share information
-        _ = PInvoke.Netapi32.NetShareEnum(serverName, 2, out networkShareBuffer, -1, out readPreferredMaxLength,
-            out totalEntriesRead, ref resumeHandle);
+        _ = PInvoke.Netapi32.NetShareEnum(serverName, 2, out networkShareBuffer, -1, out entriesRead,
+            out totalEntries, ref resumeHandle);
 
         // When no entries were read, nothing is marshalled and an empty list is returned.
-        if (readPreferredMaxLength > 0)
+        if (entriesRead > 0)
         {
             var networkShareInfo2Size = Marshal.SizeOf(typeof(PInvoke.ShareInfo2));
             var shareInfoBaseAddress = networkShareBuffer.ToInt64();
             // The records sit back to back in the buffer, so each one starts at the base address
             // plus i times the struct size. For example, with a 32-byte struct the third record
             // starts at base + 64.
-            for (var i = 0; i < readPreferredMaxLength; i++)
+            for (var i = 0; i < entriesRead; i++)
             {
                 var networkShareInfo2 = new nint(shareInfoBaseAddress);
                 retValue.Add(
