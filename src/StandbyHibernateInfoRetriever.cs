@@ -21,7 +21,7 @@ public class StandbyHibernateInfoRetriever(IDtpLog log) : DebugExProperty(log), 
     /// Equal to int.MaxValue. A timeout of this value or of zero is shown as "Never", not as a
     /// minute count.
     /// </summary>
-    private const uint MaxTimeReferenceValue = 2147483647u;
+    private const uint MaxTimeReferenceValue = int.MaxValue;
 
     private readonly IDtpLog _log = log;
 
@@ -113,7 +113,7 @@ public class StandbyHibernateInfoRetriever(IDtpLog log) : DebugExProperty(log), 
                     }
                     else
                     {
-                        standbyHibernateInfoData.PowerPlan = activeSchemeName?.ToString();
+                        standbyHibernateInfoData.PowerPlan = activeSchemeName.ToString();
                     }
                 }
             }
@@ -169,8 +169,8 @@ public class StandbyHibernateInfoRetriever(IDtpLog log) : DebugExProperty(log), 
             {
                 // Timeouts are in seconds and integer division drops the remainder. For example,
                 // 630 seconds gives "10 Minutes".
-                displayTimeInText = ((systemPowerPolicyCharger.VideoTimeout / MinutesToSeconds) + " Minutes").ToString();
-                systemTimeInText = ((systemPowerPolicyCharger.IdleTimeout / MinutesToSeconds) + " Minutes").ToString();
+                displayTimeInText = (systemPowerPolicyCharger.VideoTimeout / MinutesToSeconds) + " Minutes";
+                systemTimeInText = (systemPowerPolicyCharger.IdleTimeout / MinutesToSeconds) + " Minutes";
                 // Runs after the minute text is built, so zero or the maximum value overwrites
                 // that text with "Never".
                 if (systemPowerPolicyCharger.VideoTimeout == 0 || systemPowerPolicyCharger.VideoTimeout == MaxTimeReferenceValue)
@@ -185,8 +185,8 @@ public class StandbyHibernateInfoRetriever(IDtpLog log) : DebugExProperty(log), 
             }
             else if (PowerStatusHelper.GetCurrentPowerStatus() == PowerStatus.DC)
             {
-                displayTimeInText = ((systemPowerPolicyBattery.VideoTimeout / MinutesToSeconds) + " Minutes").ToString();
-                systemTimeInText = ((systemPowerPolicyBattery.IdleTimeout / MinutesToSeconds) + " Minutes").ToString();
+                displayTimeInText = (systemPowerPolicyBattery.VideoTimeout / MinutesToSeconds) + " Minutes";
+                systemTimeInText = (systemPowerPolicyBattery.IdleTimeout / MinutesToSeconds) + " Minutes";
                 if (systemPowerPolicyBattery.VideoTimeout == 0 || systemPowerPolicyBattery.VideoTimeout == MaxTimeReferenceValue)
                 {
                     displayTimeInText = "Never";
