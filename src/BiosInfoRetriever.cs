@@ -132,10 +132,10 @@ public class BiosInfoRetriever : DebugExProperty, IBiosInfoRetriever
                 // Every raw code is kept, even unknown ones. Only codes found in
                 // _biosCharacteristics also get a readable name, so the two lists can differ in
                 // length.
-                foreach (ushort bios_Characteristics in biosChar)
+                foreach (ushort characteristicValue in biosChar)
                 {
-                    biosInfoEx.Info.CharacteristicValues.Add(bios_Characteristics);
-                    if (_biosCharacteristics.TryGetValue(bios_Characteristics, out var characteristicName ))
+                    biosInfoEx.Info.CharacteristicValues.Add(characteristicValue);
+                    if (_biosCharacteristics.TryGetValue(characteristicValue, out var characteristicName ))
                     {
                         biosInfoEx.Info.Characteristics.Add(characteristicName);
                     }

@@ -15,7 +15,7 @@ namespace Torritix.TechHub.Plugins;
 public class SystemInformationBiosDataRetriever : ISystemInformationBiosDataRetriever
 {
     // This list maps certain manufacturers to their prefix codes
-    private static readonly List<(string Name, string Prefix)> _manufacturerIntialNameToPrefix =
+    private static readonly List<(string Name, string Prefix)> _manufacturerInitialNameToPrefix =
     [
         ("Acer", "ACE"),
         ("ASUS", "ASU"),
@@ -123,7 +123,7 @@ public class SystemInformationBiosDataRetriever : ISystemInformationBiosDataRetr
     {
         // First entry whose name is a case-insensitive prefix of the manufacturer wins. With no
         // match, Prefix is null and "MSC" is used.
-        return _manufacturerIntialNameToPrefix
+        return _manufacturerInitialNameToPrefix
                    .FirstOrDefault(item => manufacturer.StartsWith(item.Name, StringComparison.OrdinalIgnoreCase)).Prefix ??
                "MSC";
     }
